@@ -189,8 +189,6 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 
                 #endregion
 
-                CoreStart();
-
 				//Activate events
 				#region Active events
 				_core.EventsProvider.FrameBufferSizeChanged += FrameBufferSizeChangedHandler;
@@ -204,6 +202,10 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 				_core.EventsProvider.FrameBufferCaptured += OnCapturedEventHandler;
 				_core.EventsProvider.Bell += OnBellEventHandler;
 				#endregion
+
+				// The core raises its events from its own thread as soon as it starts, so it is
+				// started once they are attached.
+				CoreStart();
 
 				IsStarted = true;
 
@@ -982,6 +984,10 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 					AuthenticationDialog authDialog = new AuthenticationDialog();
 					authDialog.HostName = (RemoteHostAddress ?? string.Empty) + "::" + Port;
 					authDialog.Owner = Application.Current.MainWindow;
+					// As in the branch above, a cancelled prompt is remembered for the authentication
+					// error that follows.
+					_authEscaped = authDialog.ShowDialog() != true;
+					args.Password = _authEscaped ? string.Empty : authDialog.Password;
 				}));
 			}
 		}
@@ -1014,8 +1020,8 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 					connect(this, args);
 
 					log.MakeLogFile();
-					log.WriteLog(1);
-					log.Close();
+					log.WriteLog(1, _hostAddress);
+					log.Close(1, _hostAddress);
 					IsConnected = true;
 					titleText = _hostAddress + " (Connected)";
 
@@ -1358,8 +1364,8 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 				log.MakeLogFile();
 				// Authentication failures are logged as type 2. Successful connections are logged
 				// as type 1 in OnConnectEventHandler.
-				log.WriteLog(2);//type2: failure
-				log.Close();
+				log.WriteLog(2, _hostAddress);//type2: failure
+				log.Close(2, _hostAddress);
 
 
 				if (authenticationError != null)
