@@ -1561,16 +1561,27 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 		public ICollection<FileTransferInfo> getLocalFileList(string dir)
 		{
 			// The caller blocks until the file transfer core raises OperationFinished.
-			// CurrentLocalFiles is read only after that signal.
+			// CurrentLocalFiles is read only after that signal. The handlers are then removed from
+			// the shared core, and an error of the core is thrown to the caller.
 			ManualResetEvent ev = new ManualResetEvent(false);
-			ft.Core.OperationFinished +=
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) => error = eventArgs.Message);
+			EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set();
 			});
+			ft.Core.Error += errorHandler;
+			ft.Core.OperationFinished += finishedHandler;
 			ft.Core.LocalFileList(dir);
 			ev.WaitOne();
 			ev.Reset();
+			ft.Core.Error -= errorHandler;
+			ft.Core.OperationFinished -= finishedHandler;
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
 			return setFolderString(ft.Core.CurrentLocalFiles);
 		}
 		/// <summary>
@@ -1619,18 +1630,29 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
         public ICollection<FileTransferInfo> getRemoteFileList(string dir)
 		{
 			// The caller blocks until OperationFinished. CurrentRemoteFiles is read only after
-			// that signal.
+			// that signal. As for the local list, the handlers are then removed, and an error is
+			// thrown to the caller.
 			ManualResetEvent ev = new ManualResetEvent(false);
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) => error = eventArgs.Message);
           
-            ft.Core.OperationFinished +=
+            EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set( );
                
 			});
+			ft.Core.Error += errorHandler;
+			ft.Core.OperationFinished += finishedHandler;
             ft.Core.RemoteFileList(dir);
 			ev.WaitOne();
 			ev.Reset();
+			ft.Core.Error -= errorHandler;
+			ft.Core.OperationFinished -= finishedHandler;
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
 		    
             ICollection<FileTransferInfo> rr= setFolderString(ft.Core.CurrentRemoteFiles);
             return rr;
@@ -1644,35 +1666,50 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
         /// <param name="localroot">The local target root. </param>
         public void uploadFile(string fileName, string remoteroot, string localroot)
 		{
-			// Existing targets are decided by asking the user. The handler is removed once the
-			// upload has been waited for.
+			// Existing targets are decided by asking the user. The handlers are removed from the
+			// shared core once the upload has been waited for, or the name was not found, and an
+			// error of the core is then thrown to the caller.
 			ft.Core.TargetFileExist += FileExistHandler;
 
 			ft.Core.ShowProgress = true;
-			ft.Core.Error += ((sender1, eventArgs) =>
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) =>
 			{
 				Console.WriteLine("error: " + eventArgs.Message);
+				error = eventArgs.Message;
 			});
+			ft.Core.Error += errorHandler;
 			ManualResetEvent ev = new ManualResetEvent(false);
 	
-			ft.Core.OperationFinished +=
+			EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set();
 			});
+			ft.Core.OperationFinished += finishedHandler;
 			// The local root is listed first, so the file entry comes from CurrentLocalFiles. The
 			// event is reset so that the same handle can then signal the end of the upload.
 			ft.Core.LocalFileList(localroot);
 			ev.WaitOne();
 			ev.Reset();
-			FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentLocalFiles, fileName);
-		
-			ft.Core.Upload(new FileTransferInfo[] { fileInfo }, remoteroot, localroot);
-		
-            ev.WaitOne();
-			
-			ft.Core.TargetFileExist -= FileExistHandler;
-		
+			try
+			{
+				FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentLocalFiles, fileName);
+
+				ft.Core.Upload(new FileTransferInfo[] { fileInfo }, remoteroot, localroot);
+
+				ev.WaitOne();
+			}
+			finally
+			{
+				ft.Core.TargetFileExist -= FileExistHandler;
+				ft.Core.Error -= errorHandler;
+				ft.Core.OperationFinished -= finishedHandler;
+			}
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
 		}
 
         public void downloadFile(string fileName, string remoteroot, string localroot)
@@ -1680,36 +1717,52 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 			ft.Core.TargetFileExist += FileExistHandler;
 
 			ft.Core.ShowProgress = true;
-			ft.Core.Error += ((sender1, eventArgs) =>
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) =>
 			{
 				Console.WriteLine("error: " + eventArgs.Message);
+				error = eventArgs.Message;
 			});
+			ft.Core.Error += errorHandler;
 			ManualResetEvent ev = new ManualResetEvent(false);
 		
-			ft.Core.OperationFinished +=
+			EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set();
 			});
+			ft.Core.OperationFinished += finishedHandler;
             ft.Core.RemoteFileList(remoteroot);	
 			ev.WaitOne();
 			ev.Reset();
-			// The name is looked up before the root check, so an unknown name throws even when the
-			// target is "/".
-			FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentRemoteFiles, fileName);
-			// Downloads into "/" are refused with a message, and no transfer is started.
-			if (localroot == "/")
+			// As in uploadFile, the handlers are removed however this ends, and an error of the
+			// core is thrown to the caller.
+			try
 			{
-				MessageBox.Show("can't copy to root", "pc2link");
+				// The name is looked up before the root check, so an unknown name throws even when
+				// the target is "/".
+				FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentRemoteFiles, fileName);
+				// Downloads into "/" are refused with a message, and no transfer is started.
+				if (localroot == "/")
+				{
+					MessageBox.Show("can't copy to root", "pc2link");
+				}
+				else
+				{
+					ft.Core.Download(new FileTransferInfo[] { fileInfo }, localroot, remoteroot);
+					ev.WaitOne();
+				}
 			}
-			else
+			finally
 			{
-				ft.Core.Download(new FileTransferInfo[] { fileInfo }, localroot, remoteroot);
-				ev.WaitOne();
+				ft.Core.TargetFileExist -= FileExistHandler;
+				ft.Core.Error -= errorHandler;
+				ft.Core.OperationFinished -= finishedHandler;
 			}
-			ft.Core.TargetFileExist -= FileExistHandler;
-
-			
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
 		}
 		/// <summary>
 		/// Delete files on the remote server.
@@ -1719,30 +1772,49 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 		/// <param name="localroot">The local target root. </param>
 		public void deleteFile(string fileName, string remoteroot, string localroot)
 		{
-			// Any existing target is replaced without asking.
-			ft.Core.TargetFileExist += ((sender1, evArgs) =>
+			// Any existing target is replaced without asking. As in uploadFile, the handlers are
+			// removed however this ends, and an error of the core is thrown to the caller.
+			EventHandler<TargetFileExistEventArgs> existHandler = ((sender1, evArgs) =>
 			{
 				evArgs.Action = TargetFileExistAction.Replace;
 			});
+			ft.Core.TargetFileExist += existHandler;
 			ft.Core.ShowProgress = true;
-			ft.Core.Error += ((sender1, eventArgs) =>
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) =>
 			{
 				Console.WriteLine("error: " + eventArgs.Message);
+				error = eventArgs.Message;
 			});
+			ft.Core.Error += errorHandler;
 			ManualResetEvent ev = new ManualResetEvent(false);
-			ft.Core.OperationFinished +=
+			EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set();
 			});
+			ft.Core.OperationFinished += finishedHandler;
 			// The remote root is listed first, so the file entry comes from CurrentRemoteFiles.
 			// The event is reset, then reused for the delete.
 			ft.Core.RemoteFileList(remoteroot);
 			ev.WaitOne();
 			ev.Reset();
-			FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentRemoteFiles, fileName);
-			ft.Core.RemoteFilesDelete(new FileTransferInfo[] { fileInfo }, remoteroot);
-			ev.WaitOne();
+			try
+			{
+				FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentRemoteFiles, fileName);
+				ft.Core.RemoteFilesDelete(new FileTransferInfo[] { fileInfo }, remoteroot);
+				ev.WaitOne();
+			}
+			finally
+			{
+				ft.Core.TargetFileExist -= existHandler;
+				ft.Core.Error -= errorHandler;
+				ft.Core.OperationFinished -= finishedHandler;
+			}
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
 		}
 		/// <summary>
 		/// Delete local files.
@@ -1752,51 +1824,77 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 		/// <param name="localroot">The local target root. </param>
 		public void deleteFile_local( string fileName, string remoteroot, string localroot)
 		{
-			ft.Core.TargetFileExist += ((sender1, evArgs) =>
+			EventHandler<TargetFileExistEventArgs> existHandler = ((sender1, evArgs) =>
 			{
 				evArgs.Action = TargetFileExistAction.Replace;
 			});
+			ft.Core.TargetFileExist += existHandler;
 			ft.Core.ShowProgress = true;
-			ft.Core.Error += ((sender1, eventArgs) =>
+			string error = null;
+			EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) =>
 			{
 				Console.WriteLine("error: " + eventArgs.Message);
+				error = eventArgs.Message;
 			});
+			ft.Core.Error += errorHandler;
 			ManualResetEvent ev = new ManualResetEvent(false);
-			ft.Core.OperationFinished +=
+			EventHandler finishedHandler =
 			((sender1, eventArgs) =>
 			{
 				ev.Set();
 			});
+			ft.Core.OperationFinished += finishedHandler;
 			// The local root is listed first, so the file entry comes from CurrentLocalFiles. The
 			// event is reset, then reused for the delete.
 			ft.Core.LocalFileList(localroot);
 			ev.WaitOne();
 			ev.Reset();
-			FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentLocalFiles, fileName);
-			ft.Core.LocalFilesDelete(new FileTransferInfo[] { fileInfo }, localroot);
-			ev.WaitOne();
+			// As in deleteFile, the handlers are removed however this ends, and an error of the
+			// core is thrown to the caller.
+			try
+			{
+				FileTransferInfo fileInfo = GetFileInfo(ft.Core.CurrentLocalFiles, fileName);
+				ft.Core.LocalFilesDelete(new FileTransferInfo[] { fileInfo }, localroot);
+				ev.WaitOne();
+			}
+			finally
+			{
+				ft.Core.TargetFileExist -= existHandler;
+				ft.Core.Error -= errorHandler;
+				ft.Core.OperationFinished -= finishedHandler;
+			}
+			if (error != null)
+			{
+				throw new Exception(error);
+			}
         }
 
        public void makeDir(string remoteroot, string name)
         {
-            ft.Core.TargetFileExist += ((sender1, evArgs) =>
+            EventHandler<TargetFileExistEventArgs> existHandler = ((sender1, evArgs) =>
             {
                 evArgs.Action = TargetFileExistAction.Replace;
             });
+            ft.Core.TargetFileExist += existHandler;
             ft.Core.ShowProgress = true;
-            ft.Core.Error += ((sender1, eventArgs) =>
+            string error = null;
+            EventHandler<ErrorEventArgs> errorHandler = ((sender1, eventArgs) =>
             {
                 Console.WriteLine("error: " + eventArgs.Message);
+                error = eventArgs.Message;
             });
+            ft.Core.Error += errorHandler;
             ManualResetEvent ev = new ManualResetEvent(false);
-            ft.Core.OperationFinished +=
+            EventHandler finishedHandler =
             ((sender1, eventArgs) =>
             {
                 ev.Set();
             });
+            ft.Core.OperationFinished += finishedHandler;
   
             // The remote root is listed and waited for before the folder is created. Folder
-            // creation then signals the same reset event.
+            // creation then signals the same reset event. The handlers are removed afterwards,
+            // and an error of the core is thrown to the caller.
             ft.Core.RemoteFileList(remoteroot);
             ev.WaitOne();
             ev.Reset();
@@ -1804,6 +1902,13 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
             FileTransferInfo fileInfo = new FileTransferInfo(name);
             ft.Core.RemoteFolderCreate(fileInfo, remoteroot); 	
             ev.WaitOne();
+            ft.Core.TargetFileExist -= existHandler;
+            ft.Core.Error -= errorHandler;
+            ft.Core.OperationFinished -= finishedHandler;
+            if (error != null)
+            {
+                throw new Exception(error);
+            }
         }
 
       public void makeDir_local(string localroot, string name)
