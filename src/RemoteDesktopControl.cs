@@ -289,19 +289,19 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 
 		/// <summary>
 		/// Used by both CustomCompressionLevel and JpegQualityLevel. It unboxes the enum straight
-		/// to int, which relies on both enums having an int underlying type. For example, 12
-		/// becomes 10 and -3 becomes 0.
+		/// to int, which relies on both enums having an int underlying type, and returns a value of
+		/// the property's own enum. For example, 12 becomes level 9 and -3 becomes level 0.
 		/// </summary>
 		private static object Level10CoerceValueCallback(DependencyObject dependencyObject, object baseValue)
 		{
 			int val = (int)baseValue;
-			if (val > 10)
+			if (val > 9)
 			{
-				return 10;
+				return Enum.ToObject(baseValue.GetType(), 9);
 			}
 			if (val < 0)
 			{
-				return 0;
+				return Enum.ToObject(baseValue.GetType(), 0);
 			}
 			return baseValue;
 		}
@@ -1289,8 +1289,8 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 			_remoteFbHeight = args.Height;
 
 			// Updates and bitmap writes are suspended until both the buffer and the bitmap have
-			// the new size. The timer is enabled again after the dispatcher call returns, whether
-			// or not that call ran within its two-second limit.
+			// the new size. The dispatcher call is waited for without a time limit, so the timer is
+			// enabled again only once both are rebuilt.
 			_timer.Enabled = false;
 			_lastBppType = _bppType;
 
@@ -1319,7 +1319,7 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 					}
 					ChangeScaledSize();
 				}
-			}), TimeSpan.FromSeconds(2), DispatcherPriority.Normal);
+			}), DispatcherPriority.Normal);
 
 			_timer.Enabled = true;
 		}
