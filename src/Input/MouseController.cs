@@ -167,12 +167,14 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF.Input
 
             //In order to only send repositioning events if the cursor really moved.
             var position = e.GetPosition(imageSender);
-            // A move is sent only when the pointer has changed by more than half a pixel since the
-            // last event, which filters out sub-pixel jitter.
-            if (Math.Abs(position.X - _x) > 0.5 || Math.Abs(position.Y - _y) > 0.5)
+            double x = position.X*actualWidth;
+            double y = position.Y*actualHeight;
+            // A move is sent only when the pointer has changed by more than half a buffer pixel
+            // since the last event, which filters out sub-pixel jitter.
+            if (Math.Abs(x - _x) > 0.5 || Math.Abs(y - _y) > 0.5)
             {
-                _x = position.X*actualWidth;
-                _y = position.Y*actualHeight;
+                _x = x;
+                _y = y;
                 //Sending the input events through the _sender.
                 _sender.SendPointerEvent(_buttonMask, (int) _x, (int) _y);
             }
