@@ -30,7 +30,7 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 		{
 	   		string nowTime=DateTime.Now.ToString("yyyyMMddHHmmss");
      		string Fremote=TransIP(remoteIP);
-     		// Empty when the host has no IPv4 address, which makes TransIP throw.
+     		// Empty when the host has no IPv4 address; TransIP then returns it as it is.
      		string Floacl=TransIP(GetLoclaIP());
 
 			string deb = "";
@@ -73,7 +73,12 @@ namespace GalreRo.RemoteCoreSDK.Viewer.WPF
 
 		private	string TransIP(string ip)
 		{
-			string[] str = ip.Split('.');
+			string[] str = (ip ?? "").Split('.');
+			// A host name, an IPv6 address or no address at all is written as it stands.
+			if (str.Length != 4)
+			{
+				return ip;
+			}
 			for (int i = 0; i < 4; i++)
 			{
 				//3桁表示化
